@@ -1,0 +1,11 @@
+using System.Collections;
+
+namespace Lib.Coroutine
+{
+    public interface IScheduler
+    {
+        void StartCoroutine(IEnumerator enumerator);
+
+        void RunCoroutine();
+    }
+}

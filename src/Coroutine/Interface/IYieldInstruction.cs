@@ -1,0 +1,9 @@
+using System;
+
+namespace Lib.Coroutine
+{
+    public interface IYieldInstruction
+    {
+        Boolean CanContinue();
+    }
+}
