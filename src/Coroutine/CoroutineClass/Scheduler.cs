@@ -153,12 +153,12 @@ namespace Lib.Coroutine
                             int j = 0;
                             for (; j < methodParams.Length; j++)
                             {
-                                if (parameterInfos[j].ParameterType.IsInstanceOfType(methodParams[j]))
+                                if (!parameterInfos[j].ParameterType.IsInstanceOfType(methodParams[j]))
                                 {
                                     break;
                                 }
                             }
-                            if (j >= methodParams.Length)
+                            if (j < methodParams.Length)
                             {
                                 continue;
                             }
