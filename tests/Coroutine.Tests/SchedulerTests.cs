@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Lib.Coroutine.Tests
@@ -150,7 +151,7 @@ namespace Lib.Coroutine.Tests
             Assert.True(SpinWait.SpinUntil(() => !scheduler.HasCoroutine, TimeSpan.FromSeconds(5)));
             Assert.Equal(new[] { "t1", "t2" }, log);
 
-            scheduler.Stop();
+            Assert.True(Task.Run(scheduler.Stop).Wait(TimeSpan.FromSeconds(5)));
             Assert.False(scheduler.IsRuning);
         }
     }
