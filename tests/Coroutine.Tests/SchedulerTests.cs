@@ -153,6 +153,25 @@ namespace Lib.Coroutine.Tests
 
             Assert.True(Task.Run(scheduler.Stop).Wait(TimeSpan.FromSeconds(5)));
             Assert.False(scheduler.IsRuning);
+
+            // Coroutines started from this thread while another thread ticks.
+            Scheduler busy = new Scheduler();
+            Boolean done = false;
+            Task ticking = Task.Run(() =>
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    busy.RunCoroutine();
+                }
+            });
+            for (Int32 i = 0; i < 100000; i++)
+            {
+                busy.StartCoroutine(new Object[] { null }.GetEnumerator());
+            }
+            Volatile.Write(ref done, true);
+            ticking.Wait();
+            busy.RunCoroutine();
+            Assert.False(busy.HasCoroutine);
         }
     }
 }

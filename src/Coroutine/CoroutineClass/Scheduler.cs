@@ -192,12 +192,16 @@ namespace Lib.Coroutine
         {
             for (int i = 0; i < coroutines.Count; i++)
             {
-                Coroutine coroutine = coroutines[i];
+                Coroutine coroutine;
+                lock (coroutines)
+                {
+                    coroutine = coroutines[i];
+                }
                 if (coroutine.Yield == null || coroutine.Yield.CanContinue())
                 {
                     if (coroutine.Enumerator.MoveNext())
                     {
-                        coroutines[i].setYield(coroutine.Enumerator.Current);
+                        coroutine.setYield(coroutine.Enumerator.Current);
                     }
                     else
                     {
