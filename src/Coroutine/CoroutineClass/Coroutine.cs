@@ -7,7 +7,7 @@ namespace Lib.Coroutine
     public class Coroutine
     {
 
-        public System.Collections.IEnumerator Enumerator;
+        public IEnumerator Enumerator;
         public IYieldInstruction Yield;
 
         internal void setYield(Object yield)

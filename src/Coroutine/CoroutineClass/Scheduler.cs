@@ -126,7 +126,7 @@ namespace Lib.Coroutine
             }
         }
 
-        public void StartCoroutine(Object obj, System.Type objType, string methodName, params System.Object[] methodParams)
+        public void StartCoroutine(Object obj, Type objType, string methodName, params Object[] methodParams)
         {
             if (objType == null && obj != null)
             {
@@ -170,16 +170,16 @@ namespace Lib.Coroutine
             }
             if (methodInfo != null)
             {
-                System.Collections.IEnumerator enumerator;
+                IEnumerator enumerator;
                 if (methodInfo.IsStatic)
                 {
                     //静态方法
-                    enumerator = (System.Collections.IEnumerator)methodInfo.Invoke(null, methodParams);
+                    enumerator = (IEnumerator)methodInfo.Invoke(null, methodParams);
                 }
                 else
                 {
                     //非静态方法
-                    enumerator = (System.Collections.IEnumerator) methodInfo.Invoke(obj, methodParams);
+                    enumerator = (IEnumerator)methodInfo.Invoke(obj, methodParams);
                 }
                 if (enumerator != null)
                 {
